@@ -524,7 +524,7 @@ public class AIMove : MonoBehaviour
 	{
 		if (GameManager.ins.state == GameManager.State.Running) {
 			moveForward ();
-		} else if (GameManager.ins.state == GameManager.State.Initialized) {
+		} else if (GameManager.ins.state == GameManager.State.StartupWindow) {
 			// Holds cars at rest until the game is running.
 			speed = 0;
 		}

@@ -172,7 +172,12 @@ public class GameManager : MonoBehaviour
 
         startPoint = GameObject.Find("StartPoint_1");
 
-        randomMission = false;
+        randomMission = PlayerPrefs.GetInt("randomMission", 0) == 1;
+        freeDriving = PlayerPrefs.GetInt("freeDriving", 0) == 1;
+        if (randomMission)
+        {
+            LevelManager.ins.initRandomMission();
+        }
 
         steeringControl = PlayerPrefs.GetInt("SteeringControl", 0);
         steerLeftImage = GameObject.Find("SteerLeft").GetComponent<Image>();
@@ -1105,12 +1110,16 @@ public class GameManager : MonoBehaviour
         setBusVelocity(cruiseSpeed);
 
         AdsController.ins.hideBanner();
+
+        getNextBusStop();
+        showOneTimeBonus();
     }
 
     void onGameRunning()
     {
         moveBusHorizontal();
         timePlayed += Time.deltaTime;
+        timer = Mathf.Max(0f, timer - Time.deltaTime);
 
         if (getSpeed() > 5)
         {
@@ -1334,17 +1343,17 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// This runs every frame while in Success. timeSaved makes sure the play time is written only
-    /// once per level.
+    /// This runs every frame while in Success. timeSaved makes sure the play time is written and
+    /// the interstitial asked for only once per level.
     /// </summary>
     void onGameSuccess(){
-        AdsController.ins.showInterstitial();
         setState(State.Success);
         startBrake();
         showSuccessWindow(true);
 
         if (!timeSaved)
         {
+            AdsController.ins.showInterstitial();
             PlayerPrefs.SetFloat("timePlayed", timePlayed);
             PlayerPrefs.Save();
 
@@ -1370,11 +1379,11 @@ public class GameManager : MonoBehaviour
             AdsController.ins.showBanner();
         }
 
-        AdsController.ins.showInterstitial();
         setState(State.Failed);
 		startBrake();
 		showFailWindow(true);
 		if(!timeSaved){
+            AdsController.ins.showInterstitial();
 			PlayerPrefs.SetFloat("timePlayed", timePlayed);
 			PlayerPrefs.Save();
 			
@@ -1452,8 +1461,17 @@ public class GameManager : MonoBehaviour
         return currentBusStop;
     }
 
+    /// <summary>
+    /// When no stop is left, the level is completed.
+    /// </summary>
     void getNextBusStop()
     {
+        currentBusStop = LevelManager.ins.getNextBusStop(currentLevel);
+        bLastBusStop = LevelManager.ins.isLastBusStop(currentLevel);
+        if (currentBusStop == null)
+        {
+            setState(State.Success);
+        }
     }
 
     /// <summary>
@@ -1671,7 +1689,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public void OnSinglePassengerUnLoaded()
     {
-        Transform body = bus.FindChild("body_main");
+        Transform body = bus.FindChild("Com");
         Transform passenger = body.FindChild("passenger");
         if (passenger != null)
         {
@@ -1899,7 +1917,15 @@ public class GameManager : MonoBehaviour
         trafficViolationMoney += 30;
     }
 
+    /// <summary>
+    /// Each collider of the bus reports its entry, so one fine per 5 s is taken.
+    /// </summary>
     public void checkSpeedViolation(int maxSpeed){
+        if (speedLimitTime > Time.time || getSpeed() <= maxSpeed) {
+            return;
+        }
+        speedLimitTime = Time.time + 5f;
+        trafficSignViloation("Speed Limit Violation!");
     }
 
     public void trafficSignViloation(string msg){

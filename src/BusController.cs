@@ -1,0 +1,124 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System.Collections;
+
+/// <summary>
+/// On each bus prefab root: accelerates and brakes along the gear, steers with the wheel and
+/// switches the bus cameras. GameManager drives it through SendMessage.
+/// </summary>
+public class BusController : MonoBehaviour {
+
+	public float maxSpeed;
+	public Camera[] cameras;
+
+	public float acceleration = 20f;
+	public float brake = 40f;
+
+	float wheelSideFactor = 0.12f;
+
+	int steeringControl;
+	float steeringSensitivity = 1f;
+	float steer;
+	bool bAccel;
+	bool bBrake;
+	int gear = 1;
+	int currentCamera;
+
+	void Start () {
+		GameManager.ins.setMaxSpeed (maxSpeed);
+
+		currentCamera = 0;
+		for (int i = 0; i < cameras.Length; i++) {
+			cameras[i].enabled = (i == 0);
+		}
+		if (cameras.Length > 0) {
+			GameManager.ins.setCamera (cameras[0]);
+		}
+	}
+
+	void Update () {
+		if (bAccel) {
+			Vector3 v = rigidbody.velocity;
+			rigidbody.velocity = new Vector3 (v.x, v.y, v.z + acceleration * gear * Time.deltaTime);
+		} else if (bBrake) {
+			Vector3 v = rigidbody.velocity;
+			float z = v.z - brake * gear * Time.deltaTime;
+			if (z * gear < 0f)
+				z = 0f;
+			rigidbody.velocity = new Vector3 (v.x, v.y, z);
+		}
+
+		if (steeringControl == 2 && steer != 0f && (GameManager.ins.bSteerLeftWheel || GameManager.ins.bSteerRightWheel)) {
+			steerWithWheel ();
+		}
+	}
+
+	/// <summary>
+	/// Like GameManager.steerLeft/steerRight: sideways only between x -11 and 31, and at an edge a
+	/// move outward is stopped and the heading straightened.
+	/// </summary>
+	void steerWithWheel(){
+		float z = rigidbody.velocity.z;
+		if ((steer > 0f && transform.position.x >= 31f) || (steer < 0f && transform.position.x <= -11f)) {
+			rigidbody.velocity = new Vector3 (0f, 0f, z);
+			transform.eulerAngles = new Vector3 (0f, 0f, 0f);
+			return;
+		}
+		float x = steer * wheelSideFactor * GameManager.ins.getSpeed ();
+		rigidbody.velocity = new Vector3 (x, 0f, z);
+		transform.eulerAngles = new Vector3 (0f, 360f + steer * 10f, 0f);
+	}
+
+	public void setSteeringControl(int sc){
+		steeringControl = sc;
+	}
+
+	public void updateSteeringSensitivity(){
+		steeringSensitivity = PlayerPrefs.GetFloat ("SteeringSensitivity", 1f);
+	}
+
+	public void setButtonSteer(float s){
+		steer = s;
+	}
+
+	public void startAccel(){
+		bAccel = true;
+		bBrake = false;
+	}
+
+	public void stopAccel(){
+		bAccel = false;
+	}
+
+	public void startBrake(){
+		bBrake = true;
+		bAccel = false;
+	}
+
+	public void stopBrake(){
+		bBrake = false;
+	}
+
+	public void setGear(int g){
+		gear = g;
+	}
+
+	public void Next(){
+		if (cameras.Length == 0)
+			return;
+
+		cameras[currentCamera].enabled = false;
+		currentCamera = (currentCamera + 1) % cameras.Length;
+		cameras[currentCamera].enabled = true;
+		GameManager.ins.setCamera (cameras[currentCamera]);
+	}
+
+	void OnCollisionEnter(Collision collision){
+		GameManager.ins.setCollider (collision.collider);
+		GameManager.ins.giveDamage (35f);
+	}
+
+	void OnCollisionExit(Collision collision){
+		GameManager.ins.resetCollider ();
+	}
+}

@@ -13,6 +13,7 @@ public class BusController : MonoBehaviour {
 
 	public float acceleration = 20f;
 	public float brake = 40f;
+	public float rolling = 10f;
 
 	float wheelSideFactor = 0.12f;
 
@@ -37,16 +38,15 @@ public class BusController : MonoBehaviour {
 	}
 
 	void Update () {
+		// Braking, or rolling with neither pedal, slows the bus to rest; a running game keeps it at
+		// cruise speed or more.
+		Vector3 v = rigidbody.velocity;
 		if (bAccel) {
-			Vector3 v = rigidbody.velocity;
-			rigidbody.velocity = new Vector3 (v.x, v.y, v.z + acceleration * gear * Time.deltaTime);
-		} else if (bBrake) {
-			Vector3 v = rigidbody.velocity;
-			float z = v.z - brake * gear * Time.deltaTime;
-			if (z * gear < 0f)
-				z = 0f;
-			rigidbody.velocity = new Vector3 (v.x, v.y, z);
+			v.z += acceleration * gear * Time.deltaTime;
+		} else {
+			v.z = Mathf.MoveTowards (v.z, 0f, (bBrake ? brake : rolling) * Time.deltaTime);
 		}
+		rigidbody.velocity = v;
 
 		if (steeringControl == 2 && steer != 0f && (GameManager.ins.bSteerLeftWheel || GameManager.ins.bSteerRightWheel)) {
 			steerWithWheel ();

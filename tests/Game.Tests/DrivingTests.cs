@@ -467,12 +467,15 @@ public class DrivingTests : PlayerTest
 			Assert.Equal(money + 3, GM.money);
 			Assert.Equal(xp + 100, GM.xp);
 			Assert.Equal(0, Waiting(stops[n]));
+			Assert.NotNull(Bus.FindChild("Com").FindChild("passenger"));
 			Do("click Doors", "wait 2");
 			Assert.False(Bus.rigidbody.isKinematic);
 			Assert.InRange(Yaw(pointer) - YawTo(pointer, GM.getCurrentBusStop()), -8f, 8f);
 		}
 		WaitFor(() => OnScreen("SuccessBackground"), 8);
 		Assert.Equal("LEVEL COMPLETED!", TextOf("SuccessTitle"));
+		// The last stop took every seated passenger off the bus.
+		Assert.Null(Bus.FindChild("Com").FindChild("passenger"));
 		float left = GM.getTimeLeft();
 		int bonus = (int)(left / 3), bonusXP = (int)(left / 2);
 		Assert.Equal("Time bonus: $" + bonus + ", XP " + bonusXP, TextOf("TimeBonus"));

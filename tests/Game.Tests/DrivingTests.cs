@@ -15,15 +15,6 @@ public class DrivingTests : PlayerTest
 	static Transform Bus { get { return GM.getBus(); } }
 	static AIMove[] Cars { get { return UnityEngine.Object.FindObjectsOfType<AIMove>(); } }
 
-	/// <summary>Into a level without the welcome bonus; the run starts after a dawdle on the intro window.</summary>
-	void Drive(string button = "Level_1", string introWait = null)
-	{
-		PlayerPrefs.SetInt("oneTimeBonus", 1);
-		ToLevel(button);
-		if (introWait != null) Do("wait " + introWait);
-		Do("click Accept", "wait 0.1");
-	}
-
 	/// <summary>Puts a traffic car at an offset from the bus (where a person's path would be random).</summary>
 	static AIMove Place(AIMove car, float dx, float dz)
 	{

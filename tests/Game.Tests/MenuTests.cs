@@ -21,14 +21,6 @@ public class MenuTests : PlayerTest
 		return sw.ToString();
 	}
 
-	/// <summary>From the main menu into Level1 with the welcome bonus already taken.</summary>
-	void ToRun(string levelButton)
-	{
-		PlayerPrefs.SetInt("oneTimeBonus", 1);
-		ToLevel(levelButton);
-		Do("click Accept", "wait 0.1");
-	}
-
 	// ---- 1. Main menu ----
 
 	[Fact]
@@ -314,7 +306,7 @@ public class MenuTests : PlayerTest
 	[Fact]
 	public void BannerShowsOnPauseAndHidesOnResume()
 	{
-		ToRun("Level_1");
+		Drive();
 		Assert.False(BannerShown());
 		string said = Console_("click Pause");
 		Assert.Contains("[Ad] banner shown", said);
@@ -333,7 +325,7 @@ public class MenuTests : PlayerTest
 	public void EveryThirdEndWindowShowsAnInterstitial()
 	{
 		PlayerPrefs.SetInt("fullScreenAds", 0);
-		ToRun("Level_1");
+		Drive();
 		int shows = AdsController.interstitial.shows;
 		for (int run = 1; run <= 3; run++)
 		{

@@ -52,4 +52,13 @@ public abstract class PlayerTest
 	{
 		Do("click Start", "click Accept", "click " + levelButton);
 	}
+
+	/// <summary>Into a level without the welcome bonus; the run starts after a dawdle on the intro window.</summary>
+	protected void Drive(string levelButton = "Level_1", string introWait = null)
+	{
+		PlayerPrefs.SetInt("oneTimeBonus", 1);
+		ToLevel(levelButton);
+		if (introWait != null) Do("wait " + introWait);
+		Do("click Accept", "wait 0.1");
+	}
 }

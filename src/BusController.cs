@@ -18,7 +18,6 @@ public class BusController : MonoBehaviour {
 	float wheelSideFactor = 0.12f;
 
 	int steeringControl;
-	float steeringSensitivity = 1f;
 	float steer;
 	bool bAccel;
 	bool bBrake;
@@ -38,17 +37,19 @@ public class BusController : MonoBehaviour {
 	}
 
 	void Update () {
-		// Braking, or rolling with neither pedal, slows the bus to rest; a running game keeps it at
-		// cruise speed or more.
+		// Braking, or rolling with neither pedal, slows the bus to rest in every direction; a running
+		// game keeps it at cruise speed or more and sets its sideways speed itself.
 		Vector3 v = rigidbody.velocity;
 		if (bAccel) {
 			v.z += acceleration * gear * Time.deltaTime;
 		} else {
-			v.z = Mathf.MoveTowards (v.z, 0f, (bBrake ? brake : rolling) * Time.deltaTime);
+			float rate = (bBrake ? brake : rolling) * Time.deltaTime;
+			v.x = Mathf.MoveTowards (v.x, 0f, rate);
+			v.z = Mathf.MoveTowards (v.z, 0f, rate);
 		}
 		rigidbody.velocity = v;
 
-		if (steeringControl == 2 && steer != 0f && (GameManager.ins.bSteerLeftWheel || GameManager.ins.bSteerRightWheel)) {
+		if (steeringControl == 2 && (GameManager.ins.bSteerLeftWheel || GameManager.ins.bSteerRightWheel)) {
 			steerWithWheel ();
 		}
 	}
@@ -73,8 +74,10 @@ public class BusController : MonoBehaviour {
 		steeringControl = sc;
 	}
 
+	/// <summary>
+	/// GameManager sends this when the setting changes; the wheel applies the sensitivity itself.
+	/// </summary>
 	public void updateSteeringSensitivity(){
-		steeringSensitivity = PlayerPrefs.GetFloat ("SteeringSensitivity", 1f);
 	}
 
 	public void setButtonSteer(float s){

@@ -37,6 +37,8 @@ public class BusStopManager : MonoBehaviour {
 			GameManager.ins.OnSinglePassengerLoaded (p);
 			yield return new WaitForSeconds (0.5f);
 		}
+		// Even with nobody waiting, loading ends on a later frame, once GameManager has marked it begun.
+		yield return null;
 		GameManager.ins.OnPassengersLoaded ();
 	}
 

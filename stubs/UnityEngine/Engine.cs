@@ -290,10 +290,7 @@ namespace UnityEngine
             // null or any other value: the next frame.
             c.frame = frameCount + 1;
             c.until = double.NegativeInfinity;
-            c.wait = null;
             if (y is WaitForSeconds w) c.until = now + w.seconds;
-            else if (y is Coroutine k) c.wait = k;
-            else if (y is IEnumerator n) c.wait = StartCo(c.owner, n);
         }
 
         static void ResumeCoroutines()
@@ -302,7 +299,7 @@ namespace UnityEngine
             {
                 if (c.done) continue;
                 if (c.owner.destroyed || !c.owner.go.activeInHierarchy) { c.done = true; continue; }
-                if (frameCount < c.frame || now + 1e-5 < c.until || (c.wait != null && !c.wait.done)) continue;
+                if (frameCount < c.frame || now + 1e-5 < c.until) continue;
                 Step(c);
             }
             coroutines.RemoveAll(c => c.done);
@@ -447,12 +444,6 @@ namespace UnityEngine
             {
                 var r = (IList)Activator.CreateInstance(t);
                 foreach (object x in l) r.Add(CloneValue(x, map, depth + 1));
-                return r;
-            }
-            if (v is IDictionary dict && t.IsGenericType)
-            {
-                var r = (IDictionary)Activator.CreateInstance(t);
-                foreach (DictionaryEntry e in dict) r[e.Key] = CloneValue(e.Value, map, depth + 1);
                 return r;
             }
             object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null

@@ -23,10 +23,8 @@ namespace UnityEngine
             return x || y ? x && y : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return !Dead(o); }
         public override bool Equals(object o) { return o == null ? destroyed : o is Object u && this == u; }
         public override int GetHashCode() { return id; }
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         // Destroyed at the end of the frame (or of the first frame t seconds on).
         public static void Destroy(Object obj, float t = 0f) { if (!Dead(obj)) Engine.QueueDestroy(obj, t); }
@@ -36,8 +34,6 @@ namespace UnityEngine
             GameObject g = target as GameObject ?? (target as Component)?.go;
             if (!Dead(g)) g.tr.Root.go.keep = true;
         }
-
-        public static Object Instantiate(Object original) { return Engine.Clone(original, false, default(Vector3), default(Quaternion)); }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
         {
@@ -66,7 +62,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false, typeof(Transform)) { }
 
         internal GameObject(string name, bool prefab, Type transformType)
@@ -105,20 +100,6 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component { return (T)Engine.Add(this, typeof(T)); }
 
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            Collect(tr, l, includeInactive);
-            return l.ToArray();
-        }
-
-        static void Collect<T>(Transform t, List<T> l, bool inactive)
-        {
-            if (!inactive && !t.go.activeInHierarchy) return;
-            foreach (Component c in t.go.comps) if (c is T x) l.Add(x);
-            foreach (Transform k in t.kids) Collect(k, l, inactive);
-        }
-
         public void SendMessage(string methodName, object value = null)
         {
             if (!Engine.Send(this, methodName, value, value != null))
@@ -147,11 +128,8 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go.tr; } }
         public override string name { get { return go.name; } set { go.name = value; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
 
-        public bool CompareTag(string tag) { return go.tag == tag; }
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
         public void SendMessage(string methodName, object value = null) { go.SendMessage(methodName, value); }
 
         // Unity 4 shortcuts.
@@ -200,7 +178,6 @@ namespace UnityEngine
         internal bool done;
         internal int frame;               // resumes no earlier than this frame
         internal double until;            // nor before this time
-        internal Coroutine wait;          // nor before this one ends
         internal Coroutine() { }
     }
 }

@@ -35,12 +35,11 @@ namespace UnityEngine
     // Axis-aligned in world space: rotation moves the centre but does not turn the box.
     public class BoxCollider : Collider
     {
-        public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
 
         internal override void Bounds(out Vector3 min, out Vector3 max)
         {
-            Vector3 c = transform.TransformPoint(center), s = transform.lossyScale;
+            Vector3 c = transform.position, s = transform.lossyScale;
             var e = new Vector3(System.Math.Abs(size.x * s.x), System.Math.Abs(size.y * s.y), System.Math.Abs(size.z * s.z)) / 2f;
             min = c - e;
             max = c + e;
@@ -51,8 +50,6 @@ namespace UnityEngine
     {
         internal Collision(Collider other) { collider = other; }
         public Collider collider { get; private set; }
-        public GameObject gameObject { get { return collider.gameObject; } }
-        public Transform transform { get { return collider.transform; } }
     }
 
     internal static class PhysicsStep

@@ -90,6 +90,15 @@ public class DrivingTests : PlayerTest
 			Do("tilt 0");
 		}
 		Do(steer);
+		if (control == "SteeringWheel")
+		{
+			// Turned back to its centre and held there, the wheel steers straight on.
+			Do("wait 1", "drag Wheel 1000 300");
+			float x = Bus.position.x;
+			Do("wait 2");
+			Assert.Equal(x, Bus.position.x);
+			Do("drag Wheel 1100 200");
+		}
 		float lo = 20, hi = 20;
 		for (int i = 0; i < 40; i++)
 		{
@@ -216,7 +225,7 @@ public class DrivingTests : PlayerTest
 	public void TheThirdHitEndsTheRunWithTheScoreSaved(string button)
 	{
 		Drive();
-		Do("wait 2");
+		Do("tilt 0.05", "wait 2");
 		AIMove car = Cars[0];
 		float[] expected = { 35, 35, 70, 100 };
 		string[] gaps = { "1", "4.5", "5.5", "0" };
@@ -239,6 +248,9 @@ public class DrivingTests : PlayerTest
 		Assert.Equal("Distance: " + GM.getDistanceStringKM() + " km - NEW TOP DISTANCE!", TextOf("TimeBonus"));
 		Assert.Equal(score, PlayerPrefs.GetInt("topScore1"));
 		Assert.Equal(GM.money, PlayerPrefs.GetInt("money"));
+		// The wrecked bus comes to rest, sideways too.
+		Do("wait 2");
+		Assert.Equal(Vector3.zero, Bus.rigidbody.velocity);
 
 		Do("click " + button);
 		if (button == "Restart")
@@ -266,15 +278,15 @@ public class DrivingTests : PlayerTest
 		Assert.Equal(GameManager.State.StartupWindow, GM.state);
 		Assert.False(OnScreen("PauseBackground"));
 
-		Do("click Accept", "wait 3", "click Pause");
+		Do("click Accept", "tilt 0.3", "wait 3", "click Pause");
 		Assert.Equal(GameManager.State.Paused, GM.state);
 		Assert.True(OnScreen("PauseBackground"));
 		float car = Cars[0].transform.position.z, timer = GM.getTimeLeft();
-		// The paused bus rolls to rest, like the traffic and the clock.
+		// The paused bus rolls to rest, sideways too, like the traffic and the clock.
 		Do("wait 3");
-		float busPaused = Bus.position.z;
+		Vector3 busPaused = Bus.position;
 		Do("wait 1");
-		Assert.Equal(busPaused, Bus.position.z);
+		Assert.Equal(busPaused, Bus.position);
 		Assert.Equal(car, Cars[0].transform.position.z);
 		Assert.Equal(timer, GM.getTimeLeft());
 
@@ -282,7 +294,7 @@ public class DrivingTests : PlayerTest
 		Assert.Equal(GameManager.State.Running, GM.state);
 		Assert.False(OnScreen("PauseBackground"));
 		Assert.True(GM.getTimeLeft() < timer - 0.9f);
-		Assert.True(Bus.position.z > busPaused + 20);
+		Assert.True(Bus.position.z > busPaused.z + 20);
 
 		Do("background", "foreground");
 		Assert.Equal(GameManager.State.Paused, GM.state);
@@ -420,6 +432,19 @@ public class DrivingTests : PlayerTest
 		Assert.False(Bus.rigidbody.isKinematic);
 		Assert.Equal(3, Waiting("BusStop1"));
 		Assert.Equal(0, GM.xp);
+
+		// Served once and stopped at again, the stop has nobody left, and its loading ends as well.
+		for (int serve = 1; serve <= 2; serve++)
+		{
+			Do("wait 0.1", "click Doors");
+			Assert.DoesNotContain("You can't operate doors", TextOf("WarningText"));
+			Park("BusStop1");
+			Do("click Doors");
+			WaitFor(() => !Bus.rigidbody.isKinematic, 15);
+			Assert.Equal(100 * serve, GM.xp);
+		}
+		Do("wait 0.1", "click Doors");
+		Assert.DoesNotContain("You can't operate doors", TextOf("WarningText"));
 	}
 
 	[Fact]

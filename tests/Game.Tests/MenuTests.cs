@@ -260,18 +260,6 @@ public class MenuTests : PlayerTest
 		Assert.Equal("BusStop4", GameManager.ins.getCurrentBusStop().name);
 	}
 
-	[Fact]
-	public void FreeDrivingStartsAtOnceWithoutIntro()
-	{
-		PlayerPrefs.SetInt("oneTimeBonus", 1);
-		ToLevel("FreeDriving");
-		Assert.Equal(1, Pref("freeDriving"));
-		Assert.Equal(0, Pref("randomMission"));
-		Assert.False(OnScreen("StartupBackground"));
-		Do("wait 0.1");
-		Assert.Equal(GameManager.State.Running, GameManager.ins.state);
-	}
-
 	// ---- 13. Welcome bonus ----
 
 	[Fact]

@@ -433,18 +433,18 @@ public class DrivingTests : PlayerTest
 		Assert.Equal(3, Waiting("BusStop1"));
 		Assert.Equal(0, GM.xp);
 
-		// Served once and stopped at again, the stop has nobody left, and its loading ends as well.
+		// Served once and stopped at again, the stop has nobody left, and its loading ends as well:
+		// each time, the doors close again once it has ended.
+		Do("click Doors");
 		for (int serve = 1; serve <= 2; serve++)
 		{
-			Do("wait 0.1", "click Doors");
-			Assert.DoesNotContain("You can't operate doors", TextOf("WarningText"));
 			Park("BusStop1");
 			Do("click Doors");
 			WaitFor(() => !Bus.rigidbody.isKinematic, 15);
 			Assert.Equal(100 * serve, GM.xp);
+			Do("wait 0.1", "click Doors");
+			Assert.DoesNotContain("You can't operate doors", TextOf("WarningText"));
 		}
-		Do("wait 0.1", "click Doors");
-		Assert.DoesNotContain("You can't operate doors", TextOf("WarningText"));
 	}
 
 	[Fact]

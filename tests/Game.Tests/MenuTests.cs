@@ -34,11 +34,12 @@ public class MenuTests : PlayerTest
 	[Fact]
 	public void ResetClearsSavedProgress()
 	{
-		foreach (string k in new[] { "money", "xp", "randomMission", "levelUnlocked3", "vehicleUnlocked1", "totalBusStopsCompleted" })
+		string[] keys = { "money", "xp", "randomMission", "levelUnlocked3", "vehicleUnlocked1", "totalBusStopsCompleted" };
+		foreach (string k in keys)
 			PlayerPrefs.SetInt(k, 500);
 		PlayerPrefs.SetInt("currentLevel", 3);
 		Do("click Reset");
-		foreach (string k in new[] { "money", "xp", "randomMission", "levelUnlocked3", "vehicleUnlocked1", "totalBusStopsCompleted" })
+		foreach (string k in keys)
 			Assert.Equal(0, Pref(k));
 		Assert.Equal(1, Pref("currentLevel"));
 		// The reset shows on the level choice: level 3 locked again.

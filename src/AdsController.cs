@@ -7,8 +7,8 @@ public class AdsController : MonoBehaviour
 	public static AdsController ins;
 
 	/// <summary>
-	/// Static, so it outlives this component, and initInterstitial creates no second ad while it is
-	/// set.
+	/// Static, and cleared when this component destroys the ad; initInterstitial creates no second
+	/// ad while it is set.
 	/// </summary>
 	public static InterstitialAd interstitial = null;
 
@@ -57,6 +57,7 @@ public class AdsController : MonoBehaviour
 	{
 		if (interstitial != null) {
 			interstitial.Destroy ();
+			interstitial = null;
 		}
 
 		if (bannerView != null) {
@@ -159,13 +160,13 @@ public class AdsController : MonoBehaviour
 		asCntr += 1;
 
 		if (asCntr >= 3) {
-			createRequestAndLoad ();
 			if (interstitial.IsLoaded ()) {
 				interstitial.Show ();
 				asCntr = 0;
 				// At most one full-screen ad is shown per lifetime of this component.
 				fullScreenAdsShown = true;
 			}
+			createRequestAndLoad ();
 		} 
 		
 		PlayerPrefs.SetInt ("fullScreenAds", asCntr);
@@ -181,10 +182,10 @@ public class AdsController : MonoBehaviour
 			return;
 
 		// Skips the counter and leaves it unchanged.
-		createRequestAndLoad ();
 		if (interstitial.IsLoaded ()) {
 			interstitial.Show ();
 			fullScreenAdsShown = true;
 		}
+		createRequestAndLoad ();
 	}
 }

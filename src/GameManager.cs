@@ -73,6 +73,7 @@ public class GameManager : MonoBehaviour
     private bool bSignalLeft = false;
     private bool bSignalRight = false;
     private bool bTurnSignal = false;
+    private Coroutine signalRightRoutine, signalLeftRoutine;
     public bool bSignalLock = false;
     public Camera staticBusCamera;
     private BusStopManager currentBusStopManager;
@@ -1374,7 +1375,9 @@ public class GameManager : MonoBehaviour
 		}
         int fullScreenAds = PlayerPrefs.GetInt("fullScreenAds", 0);
         fullScreenAds++;
-        if (fullScreenAds < 3)
+        // Decided once, before showInterstitial below counts this fail: the banner shows when no
+        // interstitial is due.
+        if (fullScreenAds < 3 && !timeSaved)
         {
             AdsController.ins.showBanner();
         }
@@ -1519,18 +1522,19 @@ public class GameManager : MonoBehaviour
 		bSignalRight = true;
 		bSignalLeft = false;
         stopLeftSignal();
-        StartCoroutine(signalRight());
+        signalRightRoutine = StartCoroutine(signalRight());
         audio.clip = turnSignal;
         audio.Play();
     }
     
     /// <summary>
-    /// bTurnSignal is cleared here, so a new blink coroutine can start. The running loop ends when
-    /// bSignalRight becomes false.
+    /// The running blink loop is stopped and bTurnSignal is cleared here, so a new blink coroutine
+    /// can start.
     /// </summary>
     public void stopRightSignal()
     {
-        StopCoroutine(signalRight());
+        if (signalRightRoutine != null)
+            StopCoroutine(signalRightRoutine);
         bSignalRight = false;
         bTurnSignal = false;
         toggleRenderer(signalLampR, false);
@@ -1587,14 +1591,15 @@ public class GameManager : MonoBehaviour
         bSignalLeft = true;
         bSignalRight = false;
         stopRightSignal();
-        StartCoroutine(signalLeft());
+        signalLeftRoutine = StartCoroutine(signalLeft());
         audio.clip = turnSignal;
         audio.Play();
     }
 
     public void stopLeftSignal()
     {
-        StopCoroutine(signalLeft());
+        if (signalLeftRoutine != null)
+            StopCoroutine(signalLeftRoutine);
         bSignalLeft = false;
         bTurnSignal = false;
         toggleRenderer(signalLampL, false);

@@ -8,7 +8,7 @@ public class LevelButton : MonoBehaviour
     public Text text;
     bool locked;
 
-    void Start()
+    void Awake()
     {
         locked = false;
     }

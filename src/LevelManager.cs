@@ -35,7 +35,7 @@ public class LevelManager : MonoBehaviour {
     if (randomMission) {
       return levelBusStops[0].getLength();
     }
-    return levelBusStops[currentLevel-1].getLength();
+    return levelBusStops[icurrentLevel-1].getLength();
   }
 
   public int getCurrentBusStopIndex() {

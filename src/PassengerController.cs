@@ -50,9 +50,8 @@ public class PassengerController : MonoBehaviour {
 	public void walkToTarget(Transform target){
 
 		Vector3 direction = target.position - this.transform.position;
-		// Uses this transform's own y in place of the height difference, so the direction is
-		// tilted upward before it is normalized.
-		direction = new Vector3 (direction.x, this.transform.position.y, direction.z);
+		// The height difference is dropped, so the passenger turns in the ground plane.
+		direction = new Vector3 (direction.x, 0.0f, direction.z);
 		direction.Normalize ();
 
 		float smooth = 30.0f;

@@ -87,10 +87,14 @@ public class SuccessWindow : MonoBehaviour
         damageCostText.text = "Damage cost: $" + ((int)GameManager.ins.damage * 1);
 
         // The damage cost and time bonus are applied after the earned lines are built, so those
-        // lines leave them out. They come before the balance line, which includes them.
-        GameManager.ins.money -= ((int)GameManager.ins.damage * 1);
-        GameManager.ins.money += (int)GameManager.ins.getTimeLeft() / 3;
-        GameManager.ins.xp += (int)GameManager.ins.getTimeLeft() / 2;
+        // lines leave them out. They come before the balance line, which includes them. They are
+        // applied only when the window is shown.
+        if (bshow)
+        {
+            GameManager.ins.money -= ((int)GameManager.ins.damage * 1);
+            GameManager.ins.money += (int)GameManager.ins.getTimeLeft() / 3;
+            GameManager.ins.xp += (int)GameManager.ins.getTimeLeft() / 2;
+        }
 
         balanceText.text = "Balance: $" + (GameManager.ins.savedMoney + GameManager.ins.money)
                             + ", XP " + (GameManager.ins.savedXP + GameManager.ins.xp);

@@ -80,7 +80,6 @@ public class WarningTextManager : MonoBehaviour {
 		if(erase){
 			
 			text.text = msg;		
-			eraseTime = Time.time + displayTime;
 		}
 		else if (text.text != ""){
 			
@@ -90,6 +89,7 @@ public class WarningTextManager : MonoBehaviour {
 			
 			text.text = msg;
 		}
+		eraseTime = Time.time + displayTime;
 	}
 
 }

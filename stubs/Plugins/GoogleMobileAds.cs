@@ -1,5 +1,6 @@
 // Stand-in for the Google mobile ads plug-in: serves no real ads; it keeps whether a banner is
-// shown and whether an interstitial is loaded, and logs each show so a run shows when ads are asked.
+// shown and whether an interstitial is loaded (a frame after it is asked for), and logs each show
+// so a run shows when ads are asked.
 using UnityEngine;
 
 namespace GoogleMobileAds.Api
@@ -47,7 +48,8 @@ namespace GoogleMobileAds.Api
 	public class InterstitialAd
 	{
 		readonly string adUnitId;
-		bool loaded;
+		bool loaded, destroyed;
+		float requestedAt;
 
 		/// <summary>How many times this ad was shown.</summary>
 		public int shows { get; private set; }
@@ -57,20 +59,25 @@ namespace GoogleMobileAds.Api
 			this.adUnitId = adUnitId;
 		}
 
-		public void LoadAd (AdRequest request) { loaded = true; }
+		/// <summary>The ad is loaded on a later frame, as a load goes over the network; a destroyed ad loads no more.</summary>
+		public void LoadAd (AdRequest request)
+		{
+			loaded = !destroyed;
+			requestedAt = Time.time;
+		}
 
-		public bool IsLoaded () { return loaded; }
+		public bool IsLoaded () { return loaded && Time.time > requestedAt; }
 
 		/// <summary>Shows the loaded ad once; it must be loaded again before the next show.</summary>
 		public void Show ()
 		{
-			if (!loaded)
+			if (!IsLoaded ())
 				return;
 			loaded = false;
 			shows++;
 			Debug.Log ("[Ad] interstitial shown (" + adUnitId + ")");
 		}
 
-		public void Destroy () { loaded = false; }
+		public void Destroy () { loaded = false; destroyed = true; }
 	}
 }

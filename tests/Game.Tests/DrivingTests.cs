@@ -518,6 +518,11 @@ public class DrivingTests : PlayerTest
 		Assert.Equal(40, GM.trafficViolationMoney);
 		Assert.Equal(150, GM.trafficViolationXP);
 		Assert.Equal(-150, GM.xp);
+		// Once the warnings are gone, a line added to them is shown for its own time.
+		Do("wait 5");
+		WarningTextManager.ins.printFeedback("+1 XP", false, 3f);
+		Do("wait 2");
+		Assert.Equal("+1 XP", TextOf("WarningText"));
 	}
 
 	[Fact]

@@ -255,6 +255,7 @@ public class MenuTests : PlayerTest
 		ToLevel("Level_2");
 		Assert.Equal(GameManager.State.StartupWindow, GameManager.ins.state);
 		Assert.Equal("Level 2: the morning rush; three stops further down the road.", TextOf("LevelText"));
+		Assert.Equal(3, LevelManager.ins.getBusStopCount(2));
 		Do("click Accept", "wait 0.1");
 		Assert.False(OnScreen("StartupBackground"));
 		Assert.Equal(GameManager.State.Running, GameManager.ins.state);
@@ -315,7 +316,6 @@ public class MenuTests : PlayerTest
 	{
 		PlayerPrefs.SetInt("fullScreenAds", 0);
 		Drive();
-		int shows = AdsController.interstitial.shows;
 		for (int run = 1; run <= 3; run++)
 		{
 			if (run > 1) Do("click Restart", "click Accept", "wait 0.1");
@@ -327,7 +327,8 @@ public class MenuTests : PlayerTest
 			Assert.Equal(GameManager.State.Failed, GameManager.ins.state);
 			Assert.True(OnScreen("Restart"));
 			Assert.Equal(run % 3, Pref("fullScreenAds"));
-			Assert.Equal(shows + (run == 3 ? 1 : 0), AdsController.interstitial.shows);
+			// Each load of the level has its own ad, loaded while the run goes on.
+			Assert.Equal(run == 3 ? 1 : 0, AdsController.interstitial.shows);
 		}
 	}
 }

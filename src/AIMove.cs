@@ -551,7 +551,6 @@ public class AIMove : MonoBehaviour
 
 		turnToWayPoint ();
 
-		var backEnd = transform.position;
 		var moveStep = speed * Time.deltaTime;
 		transform.position = Vector3.MoveTowards (transform.position, rightLane, moveStep);
 

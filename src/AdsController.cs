@@ -69,11 +69,7 @@ public class AdsController : MonoBehaviour
 		if (bannerInitialized)
 			return;
 
-		string adUnitId = "";
-		{
-			adUnitId = androidBannerID;
-		}
-		bannerView = new BannerView (adUnitId, AdSize.Banner, AdPosition.Bottom);
+		bannerView = new BannerView (androidBannerID, AdSize.Banner, AdPosition.Bottom);
 
 		if (bannerView == null)
 			return;
@@ -123,11 +119,7 @@ public class AdsController : MonoBehaviour
 		if (interstitial != null)
 			return;
 		
-		string adUnitId = "";
-		{
-			adUnitId = androidInterstitialID;
-		}
-		interstitial = new InterstitialAd (adUnitId);
+		interstitial = new InterstitialAd (androidInterstitialID);
 
 		if (interstitial == null)
 			return;

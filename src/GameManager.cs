@@ -259,10 +259,10 @@ public class GameManager : MonoBehaviour
         }
         else
         {
-            lookDir = bus.transform.right * (20f * (float)dir) + bus.transform.forward * 3f;
+            lookDir = bus.transform.right * (20f * dir) + bus.transform.forward * 3f;
             if (cam.name.Equals("DriverFrontPos"))
             {
-                lookDir = bus.transform.right * (300f * (float)dir) + bus.transform.forward * 100f;
+                lookDir = bus.transform.right * (300f * dir) + bus.transform.forward * 100f;
             }
         }
 
@@ -361,16 +361,13 @@ public class GameManager : MonoBehaviour
             seconds = 0;
         }
 
-        string timeLeft = string.Format("{0:00}:{1:00}", minutes, seconds);
-
-        return timeLeft;
+        return string.Format("{0:00}:{1:00}", minutes, seconds);
     }
 
     public string getDistanceStringKM()
     {
         float km = travelDistance / 1000f;
-        string distance = km.ToString("#0.00");
-        return distance;
+        return km.ToString("#0.00");
     }
 
     public int getCurrentLevel()
@@ -1953,10 +1950,9 @@ public class GameManager : MonoBehaviour
 		float dot = Vector3.Dot(bus.rigidbody.velocity, bus.transform.forward);
 		float dotRight = Vector3.Dot(bus.rigidbody.velocity, bus.transform.right);
 		
-		float signedDotProduct = 0f;
 		// The sideways component is added, not combined as a vector length, so a sideways slide
 		// adds to or subtracts from the forward part.
-		signedDotProduct = (dot + dotRight)*1.2f;
+		float signedDotProduct = (dot + dotRight)*1.2f;
 		
 		if (signedDotProduct < 0) signedDotProduct *= -1;
 		

@@ -164,9 +164,7 @@ public class InAppManager : MonoBehaviour {
 
   public void listInAppProducts() {
     foreach (GoogleProductTemplate tpl in AndroidNativeSettings.Instance.InAppProducts) {
-      string str = tpl.Title + ", " + tpl.Description + ", " + tpl.Price + ", " + tpl.SKU + "\n";
-      productsText.text += str;
-      str = string.Empty;
+      productsText.text += tpl.Title + ", " + tpl.Description + ", " + tpl.Price + ", " + tpl.SKU + "\n";
     }
   }
 

@@ -67,12 +67,11 @@ public class InfiniteRoadManager : MonoBehaviour {
     int index = 0;
 
     int range = 0;
-    int currentLevel = ilevel;
-    if (currentLevel == 2) {
+    if (ilevel == 2) {
       range = 6;
-    } else if (currentLevel == 3) {
+    } else if (ilevel == 3) {
       range = 3;
-    } else if (currentLevel == 4) {
+    } else if (ilevel == 4) {
       range = 6;
     }
 
@@ -269,7 +268,7 @@ public class InfiniteRoadManager : MonoBehaviour {
                       txt = "+" + score.ToString();
                     }
                     GameManager.ins.addScore(score);
-                    GameManager.ins.addMoney((int)((float)score / 50.0f));
+                    GameManager.ins.addMoney((int)(score / 50.0f));
                     WarningTextManager.ins.printFeedback(txt, true, 2.0f);
                     self.GetComponent<AIMove>().setCloseDrive(true);
                     comboTime = Time.time + 2.0f;
@@ -304,9 +303,7 @@ public class InfiniteRoadManager : MonoBehaviour {
         continue;
       }
       collider = temp;
-      if (collider != null) {
-        break;
-      }
+      break;
     }
     return collider;
   }

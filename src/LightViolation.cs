@@ -46,9 +46,6 @@ public class LightViolation : MonoBehaviour {
 	}
 
 	float getAngleDiff(Transform t1, Transform t2){
-		float angle = Quaternion.Angle (t1.rotation, t2.rotation);
-		return angle;
-		
-		
+		return Quaternion.Angle (t1.rotation, t2.rotation);
 	}
 }

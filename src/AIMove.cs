@@ -17,7 +17,7 @@ public class AIMove : MonoBehaviour
 
 		int currentWayPoint;
 
-		Vector3 rightLane;
+		Vector3 targetLane;
 	float turnSpeed = 2f;
 
 	float trafficLightsCounter;
@@ -73,7 +73,7 @@ public class AIMove : MonoBehaviour
 		wp = transform.position + transform.forward * 5000;
 		wpLeft = transform.position + transform.forward * 5000 + transform.right * -200f;
 		wpRight = transform.position + transform.forward * 5000 + transform.right * 200f;
-		rightLane = wp;
+		targetLane = wp;
 		checkRemoveTime = 0;
 		checkCollisionTime = 0;
 		closeDrive = false;
@@ -84,8 +84,8 @@ public class AIMove : MonoBehaviour
 		aiCol = transform.GetComponent<AICollision> ();
 	}
 
-	public void setCurrentWayPoint(int wp){
-		currentWayPoint = wp;
+	public void setCurrentWayPoint(int wayPoint){
+		currentWayPoint = wayPoint;
 	}
 
 	public void setCloneTime(float cTime){
@@ -189,7 +189,7 @@ public class AIMove : MonoBehaviour
 	void turnToWayPoint(){
 		// Turns a fraction deltaTime*2 of the way toward the target each frame, about 3% at 60
 		// fps. The angle is then flattened to yaw only so the car never pitches or rolls.
-		targetLookAtPoint = rightLane - transform.position;
+		targetLookAtPoint = targetLane - transform.position;
 		targetLookAtPoint = new Vector3 (targetLookAtPoint.x, transform.position.y, targetLookAtPoint.z);
 		targetLookAtPoint.Normalize ();
 		turnSpeed = 2f;
@@ -248,7 +248,7 @@ public class AIMove : MonoBehaviour
 		transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 		wp = transform.position + transform.forward * 5000;
 		transform.eulerAngles = ea;
-		rightLane = wp;
+		targetLane = wp;
 		StartCoroutine (faceForward ());
 	}
 
@@ -260,12 +260,12 @@ public class AIMove : MonoBehaviour
 		// The edge check runs before the timers. A car past x 30 or -10 that is still steering
 		// outward is pulled back onto the edge and sent straight, even during a cooldown.
 		if (transform.position.x > 30f) {
-			if (rightLane == wpRight) {
+			if (targetLane == wpRight) {
 				forceForward ();
 				transform.position = new Vector3 (30f, transform.position.y, transform.position.z);
 			}
 		} else if (transform.position.x < -10f) {
-			if(rightLane == wpLeft){
+			if(targetLane == wpLeft){
 				forceForward ();
 				transform.position = new Vector3 (-10f, transform.position.y, transform.position.z);
 			}
@@ -297,7 +297,7 @@ public class AIMove : MonoBehaviour
 			transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 			wpRight = transform.position + transform.forward * 5000 + transform.right * UnityEngine.Random.Range (300f, 600f);
 			transform.eulerAngles = ea;
-			rightLane = wpRight;
+			targetLane = wpRight;
 
 			realSpeed -= 5;
 		} else if (r == 3) {
@@ -305,7 +305,7 @@ public class AIMove : MonoBehaviour
 			transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 			wpLeft = transform.position + transform.forward * 5000 + transform.right * UnityEngine.Random.Range (300f, 600f) * -1f;
 			transform.eulerAngles = ea;
-			rightLane = wpLeft;
+			targetLane = wpLeft;
 
 			realSpeed += 5;
 		}
@@ -317,12 +317,12 @@ public class AIMove : MonoBehaviour
 	void selectLane(){
 
 		if (transform.position.x > 30f) {
-			if (rightLane == wpRight) {
+			if (targetLane == wpRight) {
 				forceForward ();
 				transform.position = new Vector3 (30f, transform.position.y, transform.position.z);
 			}
 		} else if (transform.position.x < -10f) {
-			if(rightLane == wpLeft){
+			if(targetLane == wpLeft){
 				forceForward ();
 				transform.position = new Vector3 (-10f, transform.position.y, transform.position.z);
 			}
@@ -337,7 +337,7 @@ public class AIMove : MonoBehaviour
 		// Within 40 units of the bus the lane is kept, and the choice is retried after 3–6 s, or
 		// 3–9 s when driving straight.
 		if ((playerBus.position - transform.position).magnitude < 40f) {
-			if (rightLane != wp) {
+			if (targetLane != wp) {
 				nextBusLaneTime = Time.time + UnityEngine.Random.Range (3f, 6f);
 			} else {
 				nextBusLaneTime = Time.time + UnityEngine.Random.Range (3f, 9f);
@@ -359,7 +359,7 @@ public class AIMove : MonoBehaviour
 			
 			// A car that is not heading straight always returns to straight first, so two sideways
 			// moves never follow each other.
-			if (rightLane != wp) {
+			if (targetLane != wp) {
 				r = 1;
 			}
 
@@ -368,7 +368,7 @@ public class AIMove : MonoBehaviour
 				transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 				wp = transform.position + transform.forward * 5000;
 				transform.eulerAngles = ea;
-				rightLane = wp;
+				targetLane = wp;
 
 
 			} else if (r == 2) {
@@ -376,7 +376,7 @@ public class AIMove : MonoBehaviour
 				transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 				wpRight = transform.position + transform.forward * 5000 + transform.right * UnityEngine.Random.Range (100f, 300f); 
 				transform.eulerAngles = ea;
-				rightLane = wpRight;
+				targetLane = wpRight;
 
 				realSpeed -= 5;
 				// realSpeed never drops below 10 through this path.
@@ -387,13 +387,13 @@ public class AIMove : MonoBehaviour
 				transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 				wpLeft = transform.position + transform.forward * 5000 + transform.right * UnityEngine.Random.Range (100f, 300f) * -1f;
 				transform.eulerAngles = ea;
-				rightLane = wpLeft;
+				targetLane = wpLeft;
 
 				realSpeed += 5;
 			}
 		}
 
-		if (rightLane != wp) {
+		if (targetLane != wp) {
 			nextBusLaneTime = Time.time + UnityEngine.Random.Range (3f, 6f);
 		} else {
 			nextBusLaneTime = Time.time + UnityEngine.Random.Range (3f, 9f);
@@ -425,19 +425,19 @@ public class AIMove : MonoBehaviour
 				transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 				wp = transform.position + transform.forward * 5000;
 				transform.eulerAngles = ea;
-				rightLane = wp;
+				targetLane = wp;
 			} else if (r == 2) {
 				Vector3 ea = transform.eulerAngles;
 				transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 				wpRight = transform.position + transform.forward * 5000 + transform.right * 300; 
 				transform.eulerAngles = ea;
-				rightLane = wpRight;
+				targetLane = wpRight;
 			} else if (r == 3) {
 				Vector3 ea = transform.eulerAngles;
 				transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 				wpLeft = transform.position + transform.forward * 5000 + transform.right * -300;
 				transform.eulerAngles = ea;
-				rightLane = wpLeft;
+				targetLane = wpLeft;
 			}
 		} 
 		laneChangeTime = Time.time + 10;
@@ -490,7 +490,7 @@ public class AIMove : MonoBehaviour
 		}
 
 
-		if (Vector3.Distance (rightLane, transform.position) < Time.deltaTime * speed) {
+		if (Vector3.Distance (targetLane, transform.position) < Time.deltaTime * speed) {
 			if (reverse) {
 				currentWayPoint--;
 			} else {
@@ -508,7 +508,7 @@ public class AIMove : MonoBehaviour
 
 		var moveStep = speed * Time.deltaTime;
 		if (wayPointRotateTime < Time.time) {
-			transform.position = Vector3.MoveTowards (transform.position, rightLane, moveStep);
+			transform.position = Vector3.MoveTowards (transform.position, targetLane, moveStep);
 			collisionTime = 0;
 		}
 
@@ -552,7 +552,7 @@ public class AIMove : MonoBehaviour
 		turnToWayPoint ();
 
 		var moveStep = speed * Time.deltaTime;
-		transform.position = Vector3.MoveTowards (transform.position, rightLane, moveStep);
+		transform.position = Vector3.MoveTowards (transform.position, targetLane, moveStep);
 
 		// The neighbour and bus queries run at most every 0.1 s. Between queries the cached
 		// results keep braking or accelerating the car.
@@ -602,7 +602,7 @@ public class AIMove : MonoBehaviour
 		transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 		wpLeft = transform.position + transform.forward * 5000 + transform.right * -300;
 		transform.eulerAngles = ea;
-		rightLane = wpLeft;
+		targetLane = wpLeft;
 	}
 
 	void moveRight(){
@@ -610,7 +610,7 @@ public class AIMove : MonoBehaviour
 		transform.eulerAngles = new Vector3 (transform.eulerAngles.x, 0, transform.eulerAngles.z);
 		wpRight = transform.position + transform.forward * 5000 + transform.right * 300;
 		transform.eulerAngles = ea;
-		rightLane = wpRight;
+		targetLane = wpRight;
 	}
 
 	void checkRemove(){

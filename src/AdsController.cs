@@ -148,20 +148,20 @@ public class AdsController : MonoBehaviour
 		// The counter is kept in PlayerPrefs, so it carries across sessions. Every third call
 		// tries to show. If the ad is not loaded, the count stays at 3 or more and the next call
 		// tries again.
-		int asCntr = PlayerPrefs.GetInt ("fullScreenAds", 0); 
-		asCntr += 1;
+		int fullScreenAds = PlayerPrefs.GetInt ("fullScreenAds", 0); 
+		fullScreenAds += 1;
 
-		if (asCntr >= 3) {
+		if (fullScreenAds >= 3) {
 			if (interstitial.IsLoaded ()) {
 				interstitial.Show ();
-				asCntr = 0;
+				fullScreenAds = 0;
 				// At most one full-screen ad is shown per lifetime of this component.
 				fullScreenAdsShown = true;
 			}
 			createRequestAndLoad ();
 		} 
 		
-		PlayerPrefs.SetInt ("fullScreenAds", asCntr);
+		PlayerPrefs.SetInt ("fullScreenAds", fullScreenAds);
 		PlayerPrefs.Save ();
 	}
 

@@ -1756,14 +1756,14 @@ public class GameManager : MonoBehaviour
     /// This is called while the bus stays inside a parking spot. Loading is allowed only once both
     /// spots are occupied and the speed is 15 or less.
     /// </summary>
-    public void busStopStay(BusStopManager ins, Transform spot){
+    public void busStopStay(BusStopManager busStopManager, Transform spot){
         // Once loading is allowed, staying in the spot just keeps the brake on.
         if (canLoadPassenger == true) {
 			startBrake();
 			brakeTime = 0;
 			return;
 		}
-		currentBusStopManager = ins;
+		currentBusStopManager = busStopManager;
 
         parkingSpots = 1;
 
@@ -1786,7 +1786,7 @@ public class GameManager : MonoBehaviour
 		}
     }
 
-    public void busStopEnter(BusStopManager ins, Transform spot) {
+    public void busStopEnter(BusStopManager busStopManager, Transform spot) {
         if (canLoadPassenger == true)
         {
             startBrake();
@@ -1794,7 +1794,7 @@ public class GameManager : MonoBehaviour
             return;
         }
 
-        currentBusStopManager = ins;
+        currentBusStopManager = busStopManager;
 
         if (spot.gameObject.name.Equals("ParkingSpot1")) {
             bParkingSpot1 = true;

@@ -286,23 +286,23 @@ public class InfiniteRoadManager : MonoBehaviour {
   public Transform getCollider(Transform self) {
     Transform collider = null;
     for (int i = 0; i < cars.Length; i++) {
-      Transform temp = cars[i];
-      if (temp == null) {
+      Transform car = cars[i];
+      if (car == null) {
         continue;
       }
-      if (temp == self) {
+      if (car == self) {
         continue;
       }
-      if (temp.position.z <= self.position.z) {
+      if (car.position.z <= self.position.z) {
         continue;
       }
-      if ((temp.position.z - self.position.z) > 20) {
+      if ((car.position.z - self.position.z) > 20) {
         continue;
       }
-      if ((temp.position.x - self.position.x) > 7 || (temp.position.x - self.position.x) < -7) {
+      if ((car.position.x - self.position.x) > 7 || (car.position.x - self.position.x) < -7) {
         continue;
       }
-      collider = temp;
+      collider = car;
       break;
     }
     return collider;
@@ -315,21 +315,21 @@ public class InfiniteRoadManager : MonoBehaviour {
     }
     Transform pbus = GameManager.ins.getBus();
     for (int i = 0; i < cars.Length; i++) {
-      Transform temp = cars[i];
-      if (temp == null) {
+      Transform car = cars[i];
+      if (car == null) {
         continue;
       }
-      if (temp.position.z < pbus.position.z) {
+      if (car.position.z < pbus.position.z) {
         continue;
       }
-      if ((temp.position.z - pbus.position.z) > 80) {
+      if ((car.position.z - pbus.position.z) > 80) {
         continue;
       }
-      if ((temp.position.x - pbus.position.x) > 8 || (temp.position.x - pbus.position.x) < -8) {
+      if ((car.position.x - pbus.position.x) > 8 || (car.position.x - pbus.position.x) < -8) {
         continue;
       }
-      temp.GetComponent<AIMove>().setForceSelectLaneStartTime();
-      temp.GetComponent<AIMove>().forceSelectLane();
+      car.GetComponent<AIMove>().setForceSelectLaneStartTime();
+      car.GetComponent<AIMove>().forceSelectLane();
     }
   }
 

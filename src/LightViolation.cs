@@ -35,11 +35,11 @@ public class LightViolation : MonoBehaviour {
 			
 			Vector3 v = other.gameObject.transform.position - tForward.position;
 			v = v.normalized;
-			float angle = Vector3.Dot(v, tForward.forward);
+			float dot = Vector3.Dot(v, tForward.forward);
 			
 			// The dot product must be between -0.1 and -0.4, so only a narrow band of positions
 			// behind "Front" triggers the check.
-			if(angle < -0.1f && angle > -0.4f) {
+			if(dot < -0.1f && dot > -0.4f) {
 				transform.parent.GetComponent<TrafficLightsEU>().checkRedLight();
 			}
 		}

@@ -71,7 +71,7 @@ public class MiniMapManager : MonoBehaviour {
 	/// Switches the stop marker between 1.2 times and normal scale on each map update. In free
 	/// driving the marker is hidden.
 	/// </summary>
-	void flushBusStop(){
+	void flashBusStop(){
 
 		if(GameManager.ins.state != GameManager.State.Running){
 			return;
@@ -99,7 +99,7 @@ public class MiniMapManager : MonoBehaviour {
 	/// <summary>
 	/// Blinks the bus marker in the same way. It is never called in this script.
 	/// </summary>
-	void flushBus(){
+	void flashBus(){
 
 		if(GameManager.ins.state != GameManager.State.Running){
 			return;
@@ -150,7 +150,7 @@ public class MiniMapManager : MonoBehaviour {
 		// it is.
 		Transform tBusStop = GameManager.ins.getCurrentBusStop ();
 
-		flushBusStop ();
+		flashBusStop ();
 		//update minimap bus
 		miniMapBus.position = new Vector3 (bus.position.x, 825.0f, bus.position.z);
 

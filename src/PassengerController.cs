@@ -69,16 +69,16 @@ public class PassengerController : MonoBehaviour {
 	public void walkAfterUnload(){
 		anim = GetComponent<Animator> ();
 
-		int i;
+		int side;
 		// The range is -2 to 1: left for -2 and -1, right for 0 and 1, so each side is equally
 		// likely.
 		int r = Random.Range (-2, 2);
 		if (r < 0) {
-			i = -1;		
+			side = -1;		
 		} else {
-			i = 1;
+			side = 1;
 		}
-		Vector3 target = this.transform.position + this.transform.right * 1000.0f * i;
+		Vector3 target = this.transform.position + this.transform.right * 1000.0f * side;
 
 		Vector3 direction = target - this.transform.position;
 		direction = new Vector3 (direction.x, this.transform.position.y, direction.z);
